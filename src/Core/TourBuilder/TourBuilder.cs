@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Core.TourBuilder.Spectators;
+using Core.Utils;
+using UniRx;
+using UniRx.Async;
+using UnityEngine;
+using DefaultStrategy = Core.TourModules.DollhouseModule.DefaultStrategy;
+
+namespace Core.TourBuilder
+{
+    public static class TourBuilder
+    {
+        public static async UniTask<ITourObject> Build(ITourDetailsProvider details, ITourAssetsProvider assets,
+            ITourEnvironment env)
+        {
+            var tour = new TourObject(env.CreateGameObject("Attachables").transform);
+            // This Yield is not awaited, so it neither pauses nor defers anything. The same holds
+            // for the other bare Yield calls here.
+            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            var tourPointController = new TourPointController(details.Points, details.StartPointId);
+            tour.PointController = tourPointController;
+
+            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            var tourMesh = new TourMesh(env.CreateGameObject("TourMesh"));
+            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            var meshes = await assets.GetMeshesAsync();
+            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            tourMesh.Build(meshes);
+            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+
+
+            // Must follow tourMesh.Build, because the controller captures the renderers present at
+            // this moment.
+            tour.MaterialController = new MaterialController(tourMesh.GetRoot(), tourMesh.Fakes.ToArray());
+            tour.DefaultStrategy = new TourModules.DollhouseModule.DefaultStrategy(1.5f);
+            tour.RegularSpectator = new SimpleRegularSpectator(env.CreateGameObject("RegularSpectator").transform);
+            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            tour.RegularSpectator.Attach(tour.AttachablesContainer);
+            // Needs CurrentPoint to be set, which the TourPointController built above provides
+            // from StartPointId.
+            tour.RegularSpectator.Set(tourPointController.CurrentPoint.Value.Position, details.InitialRotation);
+            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            tour.MaterialController.AddStrategy(tour.DefaultStrategy);
+
+            tour.Boundaries = tourMesh.Aabb;
+            tour.Assets = assets;
+
+            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            return tour;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using Core.TourModules.DollhouseModule;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace DomainLayer.TourLauncher
+{
+    public partial class TvModeInstaller : ModeInstaller<ManipulatorTV>
+    {
+        private StandaloneInputModule inputmodule;
+
+        public Reticle reticle;
+
+        public Camera tvCamera;
+
+        public override void Install()
+        {
+            base.Install();
+            instance.RayCamera = tvCamera;
+            // The camera is parented to the manipulator with zeroed local pose, so it follows the
+            // spectator rigidly.
+            tvCamera.transform.SetParent(instance.transform, false);
+            tvCamera.transform.localPosition = Vector3.zero;
+            tvCamera.transform.localRotation = Quaternion.identity;
+            instance.Reticle = reticle;
+        }
+
+        protected override void ActivateInputModule()
+        {
+            var current = EventSystem.current;
+            // An EventSystem is created if the scene has none, so UI input still works.
+            if (current == null)
+                current = new GameObject("<tmp> EventSystem").AddComponent<EventSystem>();
+            // The module is looked up once and cached; one is added if the EventSystem lacks it.
+            if (inputmodule == null)
+                inputmodule = current.gameObject.GetComponent<StandaloneInputModule>();
+            if (inputmodule == null)
+                inputmodule = current.gameObject.AddComponent<StandaloneInputModule>();
+            inputmodule.enabled = true;
+        }
+
+        protected override void DeactivateInputModule()
+        {
+            if (inputmodule != null)
+                inputmodule.enabled = false;
+        }
+
+        protected override Camera GetEventCamera()
+        {
+            return tvCamera;
+        }
+    }
+}
