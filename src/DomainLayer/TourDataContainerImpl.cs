@@ -1,5 +1,4 @@
 using DomainLayer.MetaControl.DataTypes;
-using DomainLayer.MetaControl.Extensions;
 using UniRx;
 
 namespace DomainLayer {

@@ -6,7 +6,6 @@ using Core.Utils;
 using UniRx;
 using UniRx.Async;
 using UnityEngine;
-using DefaultStrategy = Core.TourModules.DollhouseModule.DefaultStrategy;
 
 namespace Core.TourBuilder
 {
@@ -34,7 +33,7 @@ namespace Core.TourBuilder
             // Must follow tourMesh.Build, because the controller captures the renderers present at
             // this moment.
             tour.MaterialController = new MaterialController(tourMesh.GetRoot(), tourMesh.Fakes.ToArray());
-            tour.DefaultStrategy = new TourModules.DollhouseModule.DefaultStrategy(1.5f);
+            tour.DefaultStrategy = new DefaultStrategy(1.5f);
             tour.RegularSpectator = new SimpleRegularSpectator(env.CreateGameObject("RegularSpectator").transform);
             UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
             tour.RegularSpectator.Attach(tour.AttachablesContainer);

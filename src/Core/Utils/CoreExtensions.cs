@@ -7,7 +7,7 @@ namespace Core.Utils
         /// <summary>
         /// Reparents child and snaps it to the parent's origin with identity local rotation.
         /// </summary>
-        public static void Attach(Transform child, Transform parent)
+        public static void Attach(this Transform child, Transform parent)
         {
             child.parent = parent;
             child.localPosition = Vector3.zero;
@@ -17,9 +17,25 @@ namespace Core.Utils
         /// <summary>
         /// Pure rotation matrix with zero translation and unit scale.
         /// </summary>
-        public static Matrix4x4 QuaternionToMatrix(Quaternion q)
+        public static Matrix4x4 QuaternionToMatrix(this Quaternion q)
         {
             return Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
+        }
+
+        /// <summary>
+        /// Stops the camera from drawing the layers in the mask.
+        /// </summary>
+        public static void LayerCullingHide(this Camera camera, LayerMask mask)
+        {
+            camera.cullingMask &= ~mask.value;
+        }
+
+        /// <summary>
+        /// Lets the camera draw the layers in the mask.
+        /// </summary>
+        public static void LayerCullingShow(this Camera camera, LayerMask mask)
+        {
+            camera.cullingMask |= mask.value;
         }
     }
 }

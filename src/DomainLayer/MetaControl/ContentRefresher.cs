@@ -18,6 +18,8 @@ namespace DomainLayer.MetaControl {
         private int legacyCount = 0;
         [Inject]
         public void Constructor() {
+            notificator.NewContentNotification.Subscribe(AddEstates);
+            notificator.LegacyContentNotification.Subscribe(UpdateEstates);
         }
         private void AddEstates(IEnumerable<string> enumerable) {
             if (enumerable == null)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DataAccessLayer;
-using DataAccessLayer.RequestDescription;
+using static DataAccessLayer.RequestDescription;
 using DomainLayer.DirectAssetAccessor;
 using DomainLayer.MetaControl.DataTypes;
 using DomainLayer.MetaControl.DataValidation;

@@ -74,6 +74,9 @@ namespace DomainLayer.TourLauncher
                     dollhouse = null;
                 }
 
+                // Runs once the modules are added: the run looks the dollhouse module up only once.
+                tourObject.Run();
+
                 // Eye separation comes from the XR node positions; with no headset both can read
                 // as zero.
                 var sep = Vector3.Distance(

@@ -1,4 +1,6 @@
+using Core;
 using Core.TourModules.DollhouseModule;
+using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -47,6 +49,16 @@ namespace DomainLayer.TourLauncher
         protected override Camera GetEventCamera()
         {
             return tvCamera;
+        }
+
+        protected override void Map(ITourObject tourObject)
+        {
+            // Subscriptions go into disposable so that releasing the installer detaches drag, click and
+            // wheel from the tour.
+            instance.DeltaDragLmb.Subscribe(delta => tourObject.RotateSpectator.OnNext(delta))
+                .AddTo(disposable);
+            instance.Shot.Subscribe(tourObject.RawPoint).AddTo(disposable);
+            instance.Wheel.Subscribe(value => tourObject.Zoom.OnNext(value)).AddTo(disposable);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using Core;
 using DataAccessLayer;
 using DomainLayer.DirectAssetAccessor;
-using DomainLayer.DirectAssetAccessor.MetaAssetLoader.Unity;
 using DomainLayer.MetaControl.DataTypes;
 using DomainLayer.SimpleAssetAccessor;
 using DomainLayer.TourLauncher;

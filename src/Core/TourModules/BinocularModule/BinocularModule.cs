@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Core.Utils;
-using Core.TourBuilder.PointScheme;
 using Core.TourBuilder;
 using Object = UnityEngine.Object;
 using DG.Tweening;

@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 
 using Core.TourBuilder;
-using Core.TourBuilder.PointScheme;
 using Core.TourModules.DollhouseModule;
 
 using DG.Tweening;

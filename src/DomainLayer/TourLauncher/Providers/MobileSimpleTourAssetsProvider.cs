@@ -96,6 +96,18 @@ namespace DomainLayer.TourLauncher.Providers
             }
         }
 
+        /// <summary>
+        /// The six faces of the point at the tour's target resolution, with its skybox revision.
+        /// </summary>
+        public async UniTask<Texture2D[]> GetTexturesForPoint(int pointId)
+        {
+            var revision = tour.data.skyboxes[pointId.ToString()].revision;
+            var textures = new List<Texture2D>();
+            foreach (var path in GetTexturesPaths(tour.data.baseurl, tour.TargetResolution_Int, pointId, revision))
+                textures.Add((await accessor.GetAsset<Texture2D>(path, SimplePriority.Normal)).Asset);
+            return textures.ToArray();
+        }
+
         public async UniTask<Texture2D[]> GetMeshesTextures(string[] meshNames)
         {
             var stringMtlAccessResult = 

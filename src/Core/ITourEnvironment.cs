@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Core
+{
+    public interface ITourEnvironment
+    {
+        GameObject CreateGameObject(string name);
+    }
+}

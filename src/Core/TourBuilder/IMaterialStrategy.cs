@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Core.TourBuilder
+{
+    public interface IMaterialStrategy
+    {
+        void Provide(MeshRenderer[] renderers, MaterialController matController);
+    }
+}

@@ -1,0 +1,9 @@
+namespace CoreOfBastards
+{
+    public enum PlayerContext
+    {
+        Desktop,
+        Mobile,
+        VR
+    }
+}

@@ -1,0 +1,7 @@
+namespace DataAccessLayer.Caching.CacheCleaner
+{
+    public interface ICacheCleaner
+    {
+        void RemoveCacheFromDestination(string destination);
+    }
+}

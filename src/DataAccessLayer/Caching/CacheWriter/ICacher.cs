@@ -1,0 +1,7 @@
+namespace DataAccessLayer.Caching.CacheWriter
+{
+    public interface ICacher
+    {
+        void Cache(RequestResult result);
+    }
+}

@@ -1,0 +1,8 @@
+namespace DataAccessLayer
+{
+    public interface IDestinationConverterSettings
+    {
+        string LocalPath { get; set; }
+        string RemotePath { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace DomainLayer.MetaControl.DataValidation
+{
+    public interface INestedPathsExtractor
+    {
+        Task<IEnumerable<string>> Extract(string fullPathToResource);
+    }
+}

@@ -1,0 +1,11 @@
+namespace DomainLayer.MetaControl.DataValidation
+{
+    public enum Status
+    {
+        Skip,
+        Create,
+        Delete,
+        Same,
+        Update
+    }
+}

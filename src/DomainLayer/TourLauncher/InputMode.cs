@@ -1,0 +1,9 @@
+namespace DomainLayer.TourLauncher
+{
+    public enum InputMode
+    {
+        Mouse,
+        Mobile,
+        Cardboard
+    }
+}
