@@ -178,13 +178,15 @@ namespace Example
             var container = Scene.Container.Resolve<ITourDataContainer>();
             var tours = container.PublicTours.Count;
             meta.ValidatePortfolio();
-            for (var i = 0; i < 600 && container.PublicTours.Count == tours; i++) Frames(1);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (container.PublicTours.Count == tours && clock.Elapsed.TotalSeconds < 15) Frames(1);
+            // Then the new content is fetched: done once the cache has not changed for half a second.
             var files = -1;
-            for (var quiet = 0; quiet < 30; quiet++)
+            for (var quiet = clock.Elapsed; clock.Elapsed - quiet < TimeSpan.FromSeconds(0.5) && clock.Elapsed.TotalSeconds < 30;)
             {
-                Frames(2);
+                Frames(1);
                 var now = Directory.GetFiles(Scene.CacheFolder, "*", SearchOption.AllDirectories).Length;
-                if (now != files) quiet = 0;
+                if (now != files) quiet = clock.Elapsed;
                 files = now;
             }
             output.WriteLine("estates: " + string.Join(", ", container.PublicEstates.Select(e => $"{e.id} {e.title}")));

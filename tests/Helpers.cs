@@ -28,14 +28,11 @@ namespace Tests
             return output.ToString();
         }
 
-        /// <summary>Runs frames until the condition holds; fails past the limit.</summary>
-        public void Until(Func<bool> condition, int maxFrames = 900)
+        /// <summary>Runs frames until the condition holds; fails after twenty seconds.</summary>
+        public void Until(Func<bool> condition)
         {
-            for (var i = 0; i < maxFrames; i++)
-            {
-                if (condition()) return;
-                Host.Frames(1);
-            }
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed.TotalSeconds < 20) Host.Frames(1);
             Assert.True(condition(), "condition not reached");
         }
 

@@ -30,10 +30,11 @@ namespace DomainLayer.TourLauncher
                 if (@this == null) return;
                 if (other == null) return;
 
-                // The other's bindings are released before this spectator takes back its cameras.
-                spec.Dispose();
+                // This spectator takes back its cameras before the other's bindings are released,
+                // since releasing them clears the other's camera fields.
                 @this.SetEyes(other.left, other.right);
                 @this.SetMainDisplay(other.mainDisplayCam);
+                spec.Dispose();
                 @this.name = @this.name.Replace(" (shared)", "");
             });
         }
@@ -61,8 +62,7 @@ namespace DomainLayer.TourLauncher
                 Debug.Log("Dispose");
                 @this.SetEyes(module.subspectator.left, module.subspectator.right);
                 @this.SetMainDisplay(module.subspectator.mainDisplayCam);
-                // Here the cameras are reassigned before the module's bindings are released, the
-                // opposite order to the overload above.
+                // As above, the cameras are reassigned before the module's bindings are released.
                 spec.Dispose();
                 
                 Debug.Log("Correct");
