@@ -83,16 +83,19 @@ namespace Example
             Frames(2);
         }
 
-        public void TouchDrag(Vector2 by)
+        /// <summary>Moves a device from the screen's centre by a distance over a few frames, one step a frame.</summary>
+        private void Stroke(Vector2 by, Action<Vector2> place)
         {
-            var at = Center;
-            Input.SetFinger(0, at);
-            Frames(1);
-            for (var i = 1; i <= Steps; i++)
+            for (var i = 0; i <= Steps; i++)
             {
-                Input.SetFinger(0, at + by * ((float)i / Steps));
+                place(Center + by * ((float)i / Steps));
                 Frames(1);
             }
+        }
+
+        public void TouchDrag(Vector2 by)
+        {
+            Stroke(by, at => Input.SetFinger(0, at));
             Input.SetFinger(0, null);
             Frames(2);
         }
@@ -101,16 +104,11 @@ namespace Example
         public void Pinch(float by)
         {
             var gap = new Vector2(100, 0);
-            Input.SetFinger(0, Center - gap);
-            Input.SetFinger(1, Center + gap);
-            Frames(1);
-            for (var i = 1; i <= Steps; i++)
+            Stroke(new Vector2(by / 2f, 0), at =>
             {
-                var spread = gap + new Vector2(by / 2f * i / Steps, 0);
-                Input.SetFinger(0, Center - spread);
-                Input.SetFinger(1, Center + spread);
-                Frames(1);
-            }
+                Input.SetFinger(0, Center - gap - (at - Center));
+                Input.SetFinger(1, at + gap);
+            });
             Input.SetFinger(0, null);
             Input.SetFinger(1, null);
             Frames(2);
@@ -127,15 +125,8 @@ namespace Example
 
         public void Drag(Vector2 by)
         {
-            var at = Center;
-            Input.mousePosition = at;
             Input.SetMouseButton(0, true);
-            Frames(1);
-            for (var i = 1; i <= Steps; i++)
-            {
-                Input.mousePosition = at + by * ((float)i / Steps);
-                Frames(1);
-            }
+            Stroke(by, at => Input.mousePosition = at);
             Input.SetMouseButton(0, false);
             Frames(1);
         }

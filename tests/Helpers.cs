@@ -17,6 +17,10 @@ namespace Tests
         public readonly Scene Scene = new Scene();
         public readonly Host Host;
 
+        // The test thread, a pool thread, is busy running frames: the pool gets threads enough for the
+        // background loads at once rather than a few a second.
+        static Player() => System.Threading.ThreadPool.SetMinThreads(16, 16);
+
         public Player() { Host = new Host(Scene); }
 
         public TourObject Tour => Scene.Tour as TourObject;
