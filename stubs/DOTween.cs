@@ -10,7 +10,7 @@ namespace DG.Tweening
     public delegate void TweenCallback();
     public delegate void DOSetter<in T>(T value);
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InCirc }
+    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InOutCubic, InCirc }
 
     public class Tween
     {
@@ -50,8 +50,6 @@ namespace DG.Tweening
                 case Ease.Linear: return t;
                 case Ease.InQuad: return t * t;
                 case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : 1 - (float)Math.Pow(-2 * t + 2, 2) / 2;
-                case Ease.InCubic: return t * t * t;
-                case Ease.OutCubic: return 1 - (float)Math.Pow(1 - t, 3);
                 case Ease.InOutCubic: return t < 0.5f ? 4 * t * t * t : 1 - (float)Math.Pow(-2 * t + 2, 3) / 2;
                 case Ease.InCirc: return 1 - Mathf.Sqrt(1 - t * t);
                 default: return t * (2 - t);

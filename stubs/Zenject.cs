@@ -1,6 +1,6 @@
 // Stand-in for Zenject and ModestTree (not served): the smallest container that the composition root calls.
 // Contracts are bound to one instance per concrete type (or a given one), optionally by id; injecting fills
-// [Inject] fields and properties, then calls [Inject] methods.
+// [Inject] fields, then calls [Inject] methods.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,11 +8,10 @@ using System.Reflection;
 
 namespace Zenject
 {
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method | AttributeTargets.Parameter)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Method)]
     public sealed class InjectAttribute : Attribute
     {
         public object Id { get; set; }
-        public bool Optional { get; set; }
     }
 
     public sealed class DiContainer
@@ -63,19 +62,13 @@ namespace Zenject
             {
                 foreach (var f in t.GetFields(flags))
                     if (f.GetCustomAttribute<InjectAttribute>() is InjectAttribute a) f.SetValue(target, Get(f.FieldType, a));
-                foreach (var p in t.GetProperties(flags))
-                    if (p.GetCustomAttribute<InjectAttribute>() is InjectAttribute a) p.SetValue(target, Get(p.PropertyType, a));
             }
             foreach (var t in types)
                 foreach (var m in t.GetMethods(flags).Where(m => m.GetCustomAttribute<InjectAttribute>() != null))
-                    m.Invoke(target, m.GetParameters().Select(p => Get(p.ParameterType, p.GetCustomAttribute<InjectAttribute>())).ToArray());
+                    m.Invoke(target, null);
         }
 
-        private object Get(Type type, InjectAttribute attribute)
-        {
-            if (attribute != null && attribute.Optional && Find(type, attribute.Id) == null) return null;
-            return Resolve(type, attribute?.Id);
-        }
+        private object Get(Type type, InjectAttribute attribute) => Resolve(type, attribute.Id);
     }
 
     public sealed class BindStatement

@@ -8,7 +8,7 @@ namespace CoreOfBastards
     /// </summary>
     public class TourObjectModuled
     {
-        public RenderState State { get; private set; }
+        private RenderState current;
 
         /// <summary>
         /// Detaches the modules of the state it leaves, then tells each present module of the new state
@@ -16,11 +16,11 @@ namespace CoreOfBastards
         /// </summary>
         public void RenderState(RenderState state)
         {
-            if (State != null)
-                foreach (var module in State.GetModuleList().Where(module => module != null))
+            if (current != null)
+                foreach (var module in current.GetModuleList().Where(module => module != null))
                     module.Detach();
 
-            State = state;
+            current = state;
             foreach (var module in state.GetModuleList().Where(module => module != null))
             {
                 module.ToState(state);

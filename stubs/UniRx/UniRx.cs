@@ -103,7 +103,6 @@ namespace UniRx
         private readonly Subject<T> changes = new Subject<T>();
         private T value;
 
-        public ReactiveProperty() { }
         public ReactiveProperty(T initialValue) { value = initialValue; }
 
         public T Value
@@ -195,12 +194,6 @@ namespace UniRx
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) =>
             source.Subscribe(new Observer<T>(onNext, e => throw e, () => { }));
 
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) =>
-            source.Subscribe(new Observer<T>(onNext, onError, () => { }));
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) =>
-            source.Subscribe(new Observer<T>(onNext, onError, onCompleted));
-
         private sealed class Observer<T> : IObserver<T>
         {
             private readonly Action<T> next;
@@ -242,8 +235,6 @@ namespace UniRx
             if (list.Count == 0) return Rx.Return(new T[0]);
             return Rx.Select(Rx.Zip(list.Select(Rx.LastAsync)), values => values.ToArray());
         }
-
-        public static IObservable<T[]> WhenAll<T>(params IObservable<T>[] sources) => WhenAll((IEnumerable<IObservable<T>>)sources);
 
         /// <summary>Notifications are handed to the engine loop.</summary>
         public static IObservable<T> ObserveOnMainThread<T>(this IObservable<T> source) => Rx.ObserveOn(source, Engine.Context);

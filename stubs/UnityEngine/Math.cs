@@ -17,11 +17,8 @@ namespace UnityEngine
         public static float Abs(float f) => Math.Abs(f);
         public static int Max(int a, int b) => Math.Max(a, b);
         public static int Min(int a, int b) => Math.Min(a, b);
-        public static float Max(float a, float b) => Math.Max(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
-        public static float Lerp(float a, float b, float t) => a + (b - a) * t;
     }
 
     public struct Vector2
@@ -216,12 +213,6 @@ namespace UnityEngine
             return new Quaternion(a.x * sa + b.x * sb, a.y * sa + b.y * sb, a.z * sa + b.z * sb, a.w * sa + b.w * sb);
         }
 
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            var dot = Math.Min(Math.Abs(Dot(a.normalized, b.normalized)), 1f);
-            return (float)(Math.Acos(dot) * 2.0 * 180.0 / Math.PI);
-        }
-
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F3}, {1:F3}, {2:F3}, {3:F3})", x, y, z, w);
     }
 
@@ -244,11 +235,6 @@ namespace UnityEngine
                 m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1
             };
         }
-
-        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
-            m00 * p.x + m01 * p.y + m02 * p.z + m03,
-            m10 * p.x + m11 * p.y + m12 * p.z + m13,
-            m20 * p.x + m21 * p.y + m22 * p.z + m23);
     }
 
     public struct Bounds
@@ -280,7 +266,6 @@ namespace UnityEngine
     public struct Rect
     {
         public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
     }
 
     public struct Color
@@ -303,6 +288,5 @@ namespace UnityEngine
         public Vector3 normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 }

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine.XR
 {
-    public enum XRNode { LeftEye, RightEye, CenterEye, Head }
+    public enum XRNode { LeftEye, RightEye, Head }
 
     public static class XRSettings
     {

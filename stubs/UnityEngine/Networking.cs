@@ -122,8 +122,6 @@ namespace UnityEngine
 
         public bool isDone => request.isDone;
         public override bool keepWaiting => !isDone;
-        public string text => request.downloadHandler.text;
-        public string error => request.error;
         public void Dispose() => request.Dispose();
     }
 }

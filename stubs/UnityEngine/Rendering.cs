@@ -197,8 +197,6 @@ namespace UnityEngine
     {
         private Material[] materials = new Material[0];
         private bool instanced;
-        public bool enabled { get; set; } = true;
-
         public Material sharedMaterial
         {
             get => materials.Length > 0 ? materials[0] : null;
@@ -241,7 +239,6 @@ namespace UnityEngine
         {
             var s = (Renderer)source;
             materials = s.materials.ToArray();
-            enabled = s.enabled;
         }
     }
 
@@ -254,10 +251,7 @@ namespace UnityEngine
         internal virtual bool Raycast(Ray ray, float maxDistance, out RaycastHit hit) { hit = default; return false; }
     }
 
-    public sealed class BoxCollider : Collider
-    {
-        public override Bounds bounds => Mesh.CreateCube().WorldBounds(transform);
-    }
+    public sealed class BoxCollider : Collider { }
 
     public sealed class MeshCollider : Collider
     {
@@ -369,7 +363,6 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
         public int cullingMask { get; set; } = -1;
-        public float nearClipPlane { get; set; } = 0.3f;
         public float aspect { get; set; } = (float)Screen.width / Screen.height;
         public void ResetAspect() => aspect = (float)Screen.width / Screen.height;
 
