@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Core;
 using Core.TourModules.BinocularModule;
 using CoreOfBastards;
@@ -43,11 +44,11 @@ namespace Tests
         }
 
         [Fact]
-        public void TheDummyProviderGivesTheMapPlaceholderForEveryPoint()
+        public async Task TheDummyProviderGivesTheMapPlaceholderForEveryPoint()
         {
             Engine.Reset();
             var provider = new DummyAssetsProvider(new Tour(), null);
-            var texture = provider.GetTextureForPoint(3).GetAwaiter().GetResult();
+            var texture = await provider.GetTextureForPoint(3);
             Assert.Equal("map16nums", texture.name);
             Assert.Equal(16, texture.width);
         }

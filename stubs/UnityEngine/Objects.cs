@@ -15,8 +15,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public readonly Type m_Type0;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public readonly Type requiredType;
+        public RequireComponent(Type requiredComponent) { requiredType = requiredComponent; }
     }
 
     public class Object
@@ -102,8 +102,8 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (typeof(Component).IsAssignableFrom(req.m_Type0) && !req.m_Type0.IsAbstract && GetComponent(req.m_Type0) == null)
-                    AddComponent(req.m_Type0);
+                if (typeof(Component).IsAssignableFrom(req.requiredType) && !req.requiredType.IsAbstract && GetComponent(req.requiredType) == null)
+                    AddComponent(req.requiredType);
             return AddComponentInternal(type);
         }
 
@@ -170,7 +170,7 @@ namespace UnityEngine
         {
             for (var t = GetType(); t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && Serialized(f)) f.SetValue(this, remap(f.GetValue(source)));
+                    if (!f.IsDefined(typeof(NonSerializedAttribute)) && Serialized(f)) f.SetValue(this, remap(f.GetValue(source)));
         }
 
         protected virtual bool Serialized(FieldInfo f) => true;
