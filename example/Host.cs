@@ -167,6 +167,8 @@ namespace Example
             if (!pipelineReady) meta.SetupPortfolioValidationPipeline();
             pipelineReady = true;
             var container = Scene.Container.Resolve<ITourDataContainer>();
+            // The cache is wherever the player's LocalPath points now (a build moves it to its core folder).
+            var cache = Scene.Container.Resolve<IDestinationConverterSettings>().LocalPath;
             var tours = container.PublicTours.Count;
             meta.ValidatePortfolio();
             var clock = System.Diagnostics.Stopwatch.StartNew();
@@ -176,15 +178,15 @@ namespace Example
             for (var quiet = clock.Elapsed; clock.Elapsed - quiet < TimeSpan.FromSeconds(0.5) && clock.Elapsed.TotalSeconds < 30;)
             {
                 Frames(1);
-                var now = Directory.GetFiles(Scene.CacheFolder, "*", SearchOption.AllDirectories).Length;
+                var now = Directory.GetFiles(cache, "*", SearchOption.AllDirectories).Length;
                 if (now != files) quiet = clock.Elapsed;
                 files = now;
             }
             output.WriteLine("estates: " + string.Join(", ", container.PublicEstates.Select(e => $"{e.id} {e.title}")));
             output.WriteLine("tours: " + string.Join(", ", container.PublicTours.Select(t => $"{t.Id} {t.Title}")));
-            var cached = Directory.GetFiles(Scene.CacheFolder, "*", SearchOption.AllDirectories)
-                .Select(f => Path.GetRelativePath(Scene.CacheFolder, f)).OrderBy(f => f).ToArray();
-            output.WriteLine($"cache ({cached.Length} files): " + string.Join(" ", cached));
+            var cached = Directory.GetFiles(cache, "*", SearchOption.AllDirectories)
+                .Select(f => Path.GetRelativePath(cache, f)).OrderBy(f => f).ToArray();
+            output.WriteLine($"cache '{cache}' ({cached.Length} files): " + string.Join(" ", cached));
         }
 
         /// <summary>Which point, face and eye a sample face texture is (red 40 per point, green 40 per face, blue the eye).</summary>

@@ -350,6 +350,9 @@ namespace UnityEngine
         private static readonly Dictionary<int, Vector2> fingers = new Dictionary<int, Vector2>();
         private static Dictionary<int, Touch> touchesBefore = new Dictionary<int, Touch>();
         private static Touch[] current = new Touch[0];
+        private const float MultiTapTime = 0.3f;
+        private static float lastTapEnd = float.NegativeInfinity;
+        private static int lastTapCount;
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
@@ -384,14 +387,20 @@ namespace UnityEngine
             {
                 var moved = touchesBefore.TryGetValue(f.Key, out var before);
                 var delta = moved ? f.Value - before.position : Vector2.zero;
+                // A touch that begins soon after the last one ended counts as the next tap of a series.
+                var taps = moved ? before.tapCount : Time.time - lastTapEnd <= MultiTapTime ? lastTapCount + 1 : 1;
                 list.Add(new Touch
                 {
-                    fingerId = f.Key, position = f.Value, deltaPosition = delta, deltaTime = Time.deltaTime, tapCount = 1,
+                    fingerId = f.Key, position = f.Value, deltaPosition = delta, deltaTime = Time.deltaTime, tapCount = taps,
                     phase = !moved ? TouchPhase.Began : delta.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary
                 });
             }
             foreach (var gone in touchesBefore.Values.Where(t => t.phase != TouchPhase.Ended && !fingers.ContainsKey(t.fingerId)))
-                list.Add(new Touch { fingerId = gone.fingerId, position = gone.position, deltaTime = Time.deltaTime, tapCount = 1, phase = TouchPhase.Ended });
+            {
+                list.Add(new Touch { fingerId = gone.fingerId, position = gone.position, deltaTime = Time.deltaTime, tapCount = gone.tapCount, phase = TouchPhase.Ended });
+                lastTapEnd = Time.time;
+                lastTapCount = gone.tapCount;
+            }
             current = list.ToArray();
         }
 
@@ -413,6 +422,7 @@ namespace UnityEngine
             fingers.Clear();
             touchesBefore.Clear();
             current = new Touch[0];
+            lastTapEnd = float.NegativeInfinity;
             mouseScrollDelta = Vector2.zero;
         }
     }
