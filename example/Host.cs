@@ -60,6 +60,7 @@ namespace Example
                 case "pinch": Pinch(F(1)); break;
                 case "click": Click(new Vector2(F(1), F(2))); break;
                 case "drag": Drag(new Vector2(F(1), F(2))); break;
+                case "right-drag": Drag(new Vector2(F(1), F(2)), 1); break;
                 case "wheel":
                     Input.mouseScrollDelta = new Vector2(0, F(1));
                     Frames(1);
@@ -123,11 +124,11 @@ namespace Example
             Frames(1);
         }
 
-        public void Drag(Vector2 by)
+        public void Drag(Vector2 by, int button = 0)
         {
-            Input.SetMouseButton(0, true);
+            Input.SetMouseButton(button, true);
             Stroke(by, at => Input.mousePosition = at);
-            Input.SetMouseButton(0, false);
+            Input.SetMouseButton(button, false);
             Frames(1);
         }
 

@@ -44,6 +44,32 @@ namespace Tests
         }
 
         [Fact]
+        public void WithMouseInputARightDragPansTheDollhouseSideways()
+        {
+            using (var player = new Player())
+            {
+                player.Launch();
+                var module = player.Tour.GetModule<DollhouseModule>();
+                player.Run("key D");
+                player.Until(() => module.IsInDollhouse && !module.DollhouseOnTransaction);
+                var camera = player.Scene.MainCamera.transform;
+                var start = camera.position;
+                var rotation = camera.rotation;
+
+                player.Run("right-drag 200 0");
+                Assert.Equal(start, camera.position);
+
+                player.Run("key W");
+                player.Run("right-drag 200 0");
+                // Looking along +x, the drag to the right moves the view towards +z, 0.01 a pixel.
+                Assert.Equal(start.x, camera.position.x, 3);
+                Assert.Equal(start.y, camera.position.y, 3);
+                Assert.Equal(start.z + 2f, camera.position.z, 3);
+                Assert.Equal(rotation, camera.rotation);
+            }
+        }
+
+        [Fact]
         public void WithoutAnMtlDShowsTheToastAndChangesNothing()
         {
             using (var player = new Player())

@@ -53,12 +53,16 @@ namespace DomainLayer.TourLauncher
 
         protected override void Map(ITourObject tourObject)
         {
-            // Subscriptions go into disposable so that releasing the installer detaches drag, click and
-            // wheel from the tour.
+            // Subscriptions go into disposable so that releasing the installer detaches drag, click,
+            // wheel and pan from the tour.
             instance.DeltaDragLmb.Subscribe(delta => tourObject.RotateSpectator.OnNext(delta))
                 .AddTo(disposable);
             instance.Shot.Subscribe(tourObject.RawPoint).AddTo(disposable);
             instance.Wheel.Subscribe(value => tourObject.Zoom.OnNext(value)).AddTo(disposable);
+            // A right-button drag pans the dollhouse; a tour without an mtl has no dollhouse to pan.
+            var dollhouse = tourObject.GetModule<DollhouseModule>();
+            if (dollhouse != null)
+                instance.DeltaDragRmb.Subscribe(delta => dollhouse.Pan.OnNext(delta)).AddTo(disposable);
         }
     }
 }
