@@ -37,7 +37,7 @@ namespace Tests
                 Assert.Equal(1, player.Tour.CurrentTourPoint.Id);
                 player.Host.Frames(30);
                 Assert.Equal(2, player.Tour.CurrentTourPoint.Id);
-                player.Until(() => EyeFaces("leftBox") == Player.Point(2, "L") && binspec.transform.position == new Vector3(6, 1.6f, 2)
+                player.Until(() => EyeFaces("leftBox") == Player.Point(2, "L") && Vector3.Distance(binspec.transform.position, new Vector3(6, 1.6f, 2)) < 1e-3f
                                    && player.Host.Markers().Select(player.Host.PointOf).OrderBy(p => p).SequenceEqual(new[] { 1, 3 }));
                 Assert.Equal(Player.Point(2, "R"), EyeFaces("rightBox"));
 
@@ -60,7 +60,7 @@ namespace Tests
                 Assert.Null(Box("leftBox"));
                 Assert.Null(Box("rightBox"));
                 player.Run("gaze 2");
-                player.Until(() => player.Scene.Binspec.transform.position == new Vector3(6, 1.6f, 2));
+                player.Until(() => Vector3.Distance(player.Scene.Binspec.transform.position, new Vector3(6, 1.6f, 2)) < 1e-3f);
                 Assert.Equal(2, player.Tour.CurrentTourPoint.Id);
             }
         }

@@ -39,7 +39,7 @@ namespace Tests
             state.Spectator.Rotate(new Vector2(0, 900));
             Assert.Equal(60f, holder.rotation.eulerAngles.x, 2);
             state.Spectator.MoveSmoothlyTo(new Vector3(5, 2, 3));
-            Engine.Frames(100);
+            for (var i = 0; i < 100; i++) Engine.Frame();
             Assert.Equal(new Vector3(5, 2, 3), holder.position);
         }
 
@@ -76,8 +76,7 @@ namespace Tests
         {
             var go = new GameObject(name);
             foreach (var eye in new[] { "left", "right", "display" })
-                new GameObject(name + "." + eye).transform.SetParent(go.transform, false);
-            foreach (Transform child in go.transform) child.gameObject.AddComponent<Camera>();
+                new GameObject(name + "." + eye).AddComponent<Camera>().transform.SetParent(go.transform, false);
             return go.AddComponent<BinocularSubSpectator>();
         }
 

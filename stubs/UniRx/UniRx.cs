@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Reactive.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -211,10 +212,11 @@ namespace UniRx
         public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector) => Rx.Select(source, selector);
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.Where(source, predicate);
         public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext) => Rx.Do(source, onNext);
-        public static IObservable<T> First<T>(this IObservable<T> source) => Rx.FirstAsync(source);
         public static IObservable<T> First<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.FirstAsync(source, predicate);
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) => Rx.Take(source, count);
-        public static IObservable<T> Timeout<T>(this IObservable<T> source, TimeSpan dueTime) => Rx.Timeout(source, dueTime);
+        /// <summary>The timeout fires on the engine loop, as UniRx's time-based operators run on the main thread.</summary>
+        public static IObservable<T> Timeout<T>(this IObservable<T> source, TimeSpan dueTime) =>
+            Rx.Timeout(source, dueTime, new SynchronizationContextScheduler(Engine.Context));
         public static IObservable<T> Catch<T, TException>(this IObservable<T> source, Func<TException, IObservable<T>> handler)
             where TException : Exception => Rx.Catch(source, handler);
         public static IObservable<T> Merge<T>(params IObservable<T>[] sources) => Rx.Merge(sources);

@@ -27,18 +27,13 @@ namespace UnityEngine
         private static readonly LoopContext context = new LoopContext();
 
         /// <summary>Game time that one frame advances.</summary>
-        public static float Step { get; set; } = 1f / 60f;
+        public static float Step { get; } = 1f / 60f;
         public static SynchronizationContext Context => context;
         internal static Action<float> TweenTick;
         internal static event Action Resetting;
 
         /// <summary>Makes the calling thread the loop's thread: every await in the code comes back to it.</summary>
         public static void Install() => SynchronizationContext.SetSynchronizationContext(context);
-
-        public static void Frames(int count)
-        {
-            for (var i = 0; i < count; i++) Frame();
-        }
 
         public static void Frame()
         {
@@ -370,7 +365,6 @@ namespace UnityEngine
             if (position.HasValue) fingers[fingerId] = position.Value; else fingers.Remove(fingerId);
         }
 
-        public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key) && !keysBefore.Contains(key);
         public static bool GetKeyUp(KeyCode key) => !keys.Contains(key) && keysBefore.Contains(key);
         public static bool GetMouseButton(int button) => buttons[button];

@@ -46,7 +46,8 @@ namespace UnityEngine.Networking
             sentFrame = Time.frameCount;
             if (url.StartsWith("file:///"))
             {
-                var path = url.Substring("file:///".Length);
+                // The path after file:// keeps its leading slash: file:///a/b is the absolute /a/b.
+                var path = url.Substring("file://".Length);
                 if (File.Exists(path))
                 {
                     downloadHandler.data = File.ReadAllBytes(path);

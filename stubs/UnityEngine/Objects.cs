@@ -39,7 +39,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => $"{name} ({GetType().Name})";
@@ -225,7 +224,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Transform : Component, IEnumerable
+    public sealed class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         private Transform parentValue;
@@ -234,7 +233,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent { get => parentValue; set => SetParent(value, true); }
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 

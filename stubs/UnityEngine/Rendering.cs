@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's rendering and physics types (the engine and its renderer can't be had here):
 // meshes, renderers and materials keep the state the code sets (nothing is drawn), cameras make screen rays,
-// Physics.Raycast tests active colliders' triangles, Texture2D decodes images through StbImageSharp.
+// Physics.Raycast tests active colliders' front faces, Texture2D decodes images through StbImageSharp.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -131,7 +131,6 @@ namespace UnityEngine
         public Vector3[] normals { get; private set; } = new Vector3[0];
         public Bounds bounds { get; set; }
         public Vector3[] vertices { get => verticesValue; set => verticesValue = value; }
-        public int vertexCount => verticesValue.Length;
 
         public void Clear(bool keepVertexLayout = true)
         {
@@ -261,7 +260,10 @@ namespace UnityEngine
 
         public override Bounds bounds => sharedMesh == null ? base.bounds : sharedMesh.WorldBounds(transform);
 
-        /// <summary>Möller–Trumbore against every triangle in world space, both faces.</summary>
+        /// <summary>
+        /// Möller–Trumbore against every triangle in world space, front faces only: a triangle's front is the
+        /// side that sees its corners clockwise, so a ray going the way of Cross(b - a, c - a) misses it.
+        /// </summary>
         internal override bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = default;
@@ -275,7 +277,7 @@ namespace UnityEngine
                 Vector3 a = v[tris[i]], e1 = v[tris[i + 1]] - a, e2 = v[tris[i + 2]] - a;
                 var p = Vector3.Cross(ray.direction, e2);
                 var det = Vector3.Dot(e1, p);
-                if (Math.Abs(det) < 1e-9f) continue;
+                if (det < 1e-9f) continue;
                 var s = ray.origin - a;
                 var u = Vector3.Dot(s, p) / det;
                 if (u < 0 || u > 1) continue;
@@ -286,8 +288,7 @@ namespace UnityEngine
                 if (t < 0 || t >= best) continue;
                 best = t;
                 found = true;
-                var n = Vector3.Cross(e1, e2).normalized;
-                hit = new RaycastHit { point = ray.GetPoint(t), normal = Vector3.Dot(n, ray.direction) > 0 ? -n : n, distance = t, collider = this };
+                hit = new RaycastHit { point = ray.GetPoint(t), normal = Vector3.Cross(e1, e2).normalized, distance = t, collider = this };
             }
             return found;
         }
@@ -324,7 +325,6 @@ namespace UnityEngine
         private static Dictionary<int, string> layers;
         public int value;
 
-        public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
 
         /// <summary>Unity's built-in layers, then the user layers of ProjectSettings/Layers.txt ("index name" lines).</summary>
@@ -355,8 +355,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1280;
-        public static int height { get; set; } = 720;
+        public static int width { get; } = 1280;
+        public static int height { get; } = 720;
     }
 
     public sealed class Camera : Behaviour
