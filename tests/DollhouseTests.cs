@@ -52,20 +52,20 @@ namespace Tests
                 var module = player.Tour.GetModule<DollhouseModule>();
                 player.Run("key D");
                 player.Until(() => module.IsInDollhouse && !module.DollhouseOnTransaction);
-                var camera = player.Scene.MainCamera.transform;
-                var start = camera.position;
-                var rotation = camera.rotation;
+                var spectator = GameObject.Find("DollhouseSpectator").transform;
+                var start = spectator.position;
+                var rotation = spectator.rotation;
 
                 player.Run("right-drag 200 0");
-                Assert.Equal(start, camera.position);
+                Assert.Equal(start, spectator.position);
 
                 player.Run("key W");
                 player.Run("right-drag 200 0");
                 // Looking along +x, the drag to the right moves the view towards +z, 0.01 a pixel.
-                Assert.Equal(start.x, camera.position.x, 3);
-                Assert.Equal(start.y, camera.position.y, 3);
-                Assert.Equal(start.z + 2f, camera.position.z, 3);
-                Assert.Equal(rotation, camera.rotation);
+                Assert.Equal(start.x, spectator.position.x, 3);
+                Assert.Equal(start.y, spectator.position.y, 3);
+                Assert.Equal(start.z + 2f, spectator.position.z, 3);
+                Assert.Equal(rotation, spectator.rotation);
             }
         }
 
