@@ -141,7 +141,7 @@ namespace Tests
             Assert.Equal("tours.getMeta", DestinationConverterImpl.GetName(meta));
             Assert.True(DestinationConverterImpl.IsPseudoname(meta));
             Assert.False(DestinationConverterImpl.IsPseudoname("models/room.obj"));
-            Assert.Matches(@"^/data/cache/api-novus/-?\d+\.pse$", converter.ToLocal(meta));
+            Assert.Equal("/data/cache/api-novus/-414624813.pse", converter.ToLocal(meta));
             Assert.NotEqual(converter.ToLocal(meta), converter.ToLocal(meta.Replace("id=1", "id=2")));
         }
 

@@ -109,8 +109,20 @@ namespace DataAccessLayer
         {
             if (!IsPseudoname(value))
                 return value;
-            // The hash covers the query string too, so each parameter set gets its own cache file.
-            return $"{GetPrefix(value)}{(GetEverythingAfterPrefix(value)).GetHashCode()}.pse";
+            // The hash covers the query string too, so each parameter set gets its own cache file,
+            // and it is the same in every run, so a restart finds the file it cached before.
+            return $"{GetPrefix(value)}{StableHash(GetEverythingAfterPrefix(value))}.pse";
+        }
+
+        private static int StableHash(string value)
+        {
+            unchecked
+            {
+                int hash = 0;
+                foreach (var c in value)
+                    hash = hash * 31 + c;
+                return hash;
+            }
         }
 
         public static string GetPrefix(string value)
