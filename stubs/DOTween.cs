@@ -1,5 +1,6 @@
 // Stand-in for DOTween (not served): tweens of floats and transforms that advance each frame of the engine
-// loop by Time.deltaTime, with the eases the code uses, delays and start and complete callbacks.
+// loop by Time.deltaTime, with the eases the code uses, delays, start and complete callbacks, and killing
+// a target's tweens.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -88,6 +89,9 @@ namespace DG.Tweening
             tweens.Add(t);
             return t;
         }
+
+        /// <summary>Removes the target's tweens where they stand.</summary>
+        public static int Kill(object target) => tweens.RemoveAll(t => t.target == target);
 
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration) =>
             Add(duration, null, k => setter(startValue + (endValue - startValue) * k));

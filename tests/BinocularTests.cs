@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Core.TourModules.BinocularModule;
 using UnityEngine;
@@ -31,6 +32,9 @@ namespace Tests
                 Assert.True((binspec.left.cullingMask & (1 << left)) != 0 && (binspec.left.cullingMask & (1 << right)) == 0);
                 Assert.True((binspec.right.cullingMask & (1 << right)) != 0 && (binspec.right.cullingMask & (1 << left)) == 0);
                 Assert.Equal(new[] { 2 }, player.Host.Markers().Select(player.Host.PointOf));
+                player.Tour.GetModule<BinocularModule>().SetSeparation(0.064f);
+                player.Host.Frames(1);
+                Assert.Equal(0.064f, Vector3.Distance(binspec.left.transform.position, binspec.right.transform.position), 4);
 
                 player.Run("gaze 2");
                 player.Host.Frames(100);
@@ -62,6 +66,38 @@ namespace Tests
                 player.Run("gaze 2");
                 player.Until(() => Vector3.Distance(player.Scene.Binspec.transform.position, new Vector3(6, 1.6f, 2)) < 1e-3f);
                 Assert.Equal(2, player.Tour.CurrentTourPoint.Id);
+
+                // A disposed module no longer follows the tour's points.
+                player.Tour.GetModule<BinocularModule>().Dispose();
+                player.Tour.RawPoint.OnNext(new Vector3(10, 1.6f, 2));
+                player.Host.Frames(120);
+                Assert.Equal(3, player.Tour.CurrentTourPoint.Id);
+                Assert.Equal(new Vector3(6, 1.6f, 2), player.Scene.Binspec.transform.position);
+            }
+        }
+
+        [Fact]
+        public void WhenTheFirstOfTwoQuickPointsLoadsSlowerTheLastOneIsShown()
+        {
+            using (var player = new Player())
+            {
+                // Point 2's faces are not in the core folder: they come from the server, later than point 3's.
+                foreach (var file in Directory.GetFiles(Path.Combine(player.Scene.CoreFolder, "512"), "2-*.jpg", SearchOption.AllDirectories))
+                    File.Delete(file);
+                player.Launch();
+                player.Run("key B");
+                player.Until(() => Box("leftBox") != null && EyeFaces("leftBox") == Player.Point(1, "L"));
+
+                player.Tour.RawPoint.OnNext(new Vector3(6, 1.6f, 2));
+                player.Tour.RawPoint.OnNext(new Vector3(10, 1.6f, 2));
+                player.Until(() => File.Exists(Path.Combine(player.Scene.CoreFolder, "512", "right", "2-5.jpg")));
+                player.Host.Frames(200);
+
+                Assert.Equal(3, player.Tour.CurrentTourPoint.Id);
+                Assert.Equal(Player.Point(3, "L"), EyeFaces("leftBox"));
+                Assert.Equal(new Vector3(10, 1.6f, 2), player.Scene.Binspec.transform.position);
+                Assert.Equal(Player.Point(3), player.Faces("txB"));
+                Assert.Equal(new Vector3(10, 1.6f, 2), player.Tour.RegularSpectator.Position);
             }
         }
     }

@@ -23,7 +23,8 @@ namespace Tests
                 var module = player.Tour.GetModule<DollhouseModule>();
 
                 player.Run("key D");
-                player.Until(() => module.DollhouseOnTransaction);
+                // Under way from the request on, so a second one made during the download is refused.
+                Assert.True(module.DollhouseOnTransaction);
                 player.Run("key D");
                 player.Until(() => module.IsInDollhouse && !module.DollhouseOnTransaction);
                 Assert.Equal(3, Overlays(player));

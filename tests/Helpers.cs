@@ -11,6 +11,21 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>Collects the exceptions logged while it is alive.</summary>
+    public sealed class LoggedExceptions : IDisposable
+    {
+        public readonly System.Collections.Generic.List<string> Messages = new System.Collections.Generic.List<string>();
+
+        public LoggedExceptions() { Application.logMessageReceived += Log; }
+
+        private void Log(string message, string stack, LogType type)
+        {
+            if (type == LogType.Exception) Messages.Add(message);
+        }
+
+        public void Dispose() => Application.logMessageReceived -= Log;
+    }
+
     /// <summary>A scene from the example with its host, the way the program starts it.</summary>
     public sealed class Player : IDisposable
     {
@@ -46,6 +61,14 @@ namespace Tests
             Run("build 1 512 " + meta);
             Until(() => Scene.Callbacks.Count > 0 && Faces("txB") == Point(1));
             Host.Frames(100);
+        }
+
+        /// <summary>Runs frames until the task is done and gives its result.</summary>
+        public T Await<T>(UniRx.Async.UniTask<T> task)
+        {
+            var awaiter = task.GetAwaiter();
+            Until(() => awaiter.IsCompleted);
+            return awaiter.GetResult();
         }
 
         public string Faces(string prefix) => Host.Faces(Tour.DefaultStrategy.defaultMaterial.Value, prefix);

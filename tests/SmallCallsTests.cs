@@ -2,10 +2,12 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Core;
+using Core.Materials;
 using Core.TourModules.BinocularModule;
 using CoreOfBastards;
 using CoreOfBastards.Fabric;
 using CoreOfBastards.RenderStates;
+using DCM;
 using DefaultNamespace;
 using DomainLayer.MetaControl.DataTypes;
 using DomainLayer.TourLauncher;
@@ -28,7 +30,8 @@ namespace Tests
             Assert.NotNull(GameObject.Find("RegularModule"));
 
             var state = RenderStateConstructor.GetRenderState<RegularDesktopRender>();
-            new TourObjectModuled().RenderState(state);
+            var tour = new TourObjectModuled();
+            tour.RenderState(state);
             Assert.True(state.Spectator.IsAttached);
             var holder = GameObject.Find("RegularModule").transform;
 
@@ -41,6 +44,34 @@ namespace Tests
             state.Spectator.MoveSmoothlyTo(new Vector3(5, 2, 3));
             for (var i = 0; i < 100; i++) Engine.Frame();
             Assert.Equal(new Vector3(5, 2, 3), holder.position);
+
+            // Entering the state again detaches the module and attaches it anew.
+            tour.RenderState(state);
+            Assert.True(holder.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheMaterialsPoolGivesOneRegularWrapperAndReadsBackWhatIsCached()
+        {
+            var pools = new MaterialsPoolController(new BaseMaterialWrapper[0]);
+            var wrapper = pools.GetMaterial<RegularMaterialWrapper>();
+            Assert.NotNull(wrapper);
+            Assert.Same(wrapper, pools.GetMaterial<RegularMaterialWrapper>());
+
+            var storage = new PoolStorage();
+            var pool = new Pool<RegularMaterialWrapper>();
+            var stored = pool.Instantiate("a");
+            storage.SetCache(pool);
+            Assert.Same(stored, storage.GetFromCache<RegularMaterialWrapper>().Single().Value);
+        }
+
+        [Fact]
+        public void TheScaleOfARotatedMatrixIsReadPerAxis()
+        {
+            var scale = Matrix4x4.TRS(new Vector3(4, 5, 6), Quaternion.Euler(0, 0, 90), new Vector3(1, 2, 3)).GetScale();
+            Assert.Equal(1f, scale.x, 4);
+            Assert.Equal(2f, scale.y, 4);
+            Assert.Equal(3f, scale.z, 4);
         }
 
         [Fact]

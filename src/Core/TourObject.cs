@@ -84,6 +84,8 @@ namespace Core
 
 
         public IDisposable tourPointSubscription { get; private set; }
+
+        private readonly CompositeDisposable inputSubscriptions = new CompositeDisposable();
         
         private bool hasDollhouse;
         
@@ -97,8 +99,8 @@ namespace Core
         public void Run()
         {
             // For each point, the controller updates at once, but the cubemap, move and tween
-            // happen only after the texture load. When points arrive quickly, they are applied in
-            // the order their loads complete.
+            // happen only after the texture load. When points arrive quickly, only the last one
+            // chosen is applied, whichever load completes first.
             tourPointSubscription = Point
                 .Subscribe(async tourPoint =>
                     {
@@ -106,6 +108,7 @@ namespace Core
                         PointController.CurrentPoint.Value = tourPoint;   
                         //Grab Catshit
                         var textures = await Assets.GetTexturesForPoint(tourPoint.Id);
+                        if (PointController.CurrentPoint.Value.Id != tourPoint.Id) return;
                         //Apply Catshit                    
                         DefaultStrategy.ApplyCubemap(textures, tourPoint.Position, tourPoint.Rotation);
                         //Wow Animation
@@ -135,13 +138,13 @@ namespace Core
                     {
                         point.OnNext(tourPoint);
                     }
-                );
+                ).AddTo(inputSubscriptions);
                  Debug.Log("To 1st POINT:  "+PointController.CurrentPoint.Value.Position);
                  // Sends the current point's position through the raw-point path to load the first
                  // panorama. CurrentPoint must already hold a value.
                  RawPoint.OnNext( PointController.CurrentPoint.Value.Position);
                 
-RotateSpectator.Subscribe(RegularSpectator.Rotate);
+RotateSpectator.Subscribe(RegularSpectator.Rotate).AddTo(inputSubscriptions);
         }
 
         public Aabb GetMeshBoundaries()
@@ -187,6 +190,9 @@ RotateSpectator.Subscribe(RegularSpectator.Rotate);
         {
             foreach (var attachs in attachables)
                 attachs.parent = null;
+
+            tourPointSubscription?.Dispose();
+            inputSubscriptions.Dispose();
 
             dollmodule?.Dispose();
             RegularSpectator.Destroy ();

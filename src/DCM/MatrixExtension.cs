@@ -6,11 +6,12 @@ namespace DCM {
     public static class MatrixExtension {
         //! Extension to get matrix scale factors
         public static Vector3 GetScale(this Matrix4x4 mat) {
-            // Uses the lengths of the first three rows of the upper 3x3 and ignores translation.
-            // The result is never negative, so a mirror shows only in GetDeterminant.
-            return new Vector3(Vector3.Magnitude(new Vector3(mat.m00, mat.m01, mat.m02)),
-                               Vector3.Magnitude(new Vector3(mat.m10, mat.m11, mat.m12)),
-                               Vector3.Magnitude(new Vector3(mat.m20, mat.m21, mat.m22)));
+            // Uses the lengths of the first three columns of the upper 3x3, each an axis scaled by
+            // its factor, and ignores translation. The result is never negative, so a mirror shows
+            // only in GetDeterminant.
+            return new Vector3(Vector3.Magnitude(new Vector3(mat.m00, mat.m10, mat.m20)),
+                               Vector3.Magnitude(new Vector3(mat.m01, mat.m11, mat.m21)),
+                               Vector3.Magnitude(new Vector3(mat.m02, mat.m12, mat.m22)));
         }
 
         //! Extension to get determinant

@@ -12,6 +12,7 @@ namespace Core.Materials
 
         public MaterialsPoolController(BaseMaterialWrapper[] supportedTMaterials)
         {
+            poolConainer = new PoolStorage();
         }
 
         public T GetMaterial<T>()where T:BaseMaterialWrapper
@@ -51,7 +52,7 @@ namespace Core.Materials
             return storage.TryGetValue(type, out cached) ? (IEnumerable<KeyValuePair<string,T>>)cached : null;
         }
 
-        public void SetCache<T>(IEnumerable<T> cache) where T : BaseMaterialWrapper
+        public void SetCache<T>(IEnumerable<KeyValuePair<string,T>> cache) where T : BaseMaterialWrapper
         {
             var type = typeof(T);
             storage[type] = cache;
@@ -59,8 +60,8 @@ namespace Core.Materials
 
 
         /// <summary>
-        /// A pool is created only for RegularMaterialWrapper. For any other T, storage[t] throws
-        /// KeyNotFoundException unless a pool was stored earlier.
+        /// A pool is created only for RegularMaterialWrapper, holding one wrapper to start with.
+        /// For any other T, storage[t] throws KeyNotFoundException unless a pool was stored earlier.
         /// </summary>
         public IEnumerable<KeyValuePair<string,T>> InstantiatePool<T>() where T:BaseMaterialWrapper
         {
@@ -68,6 +69,7 @@ namespace Core.Materials
             if (t==typeof(RegularMaterialWrapper))
             {
                 var pool = new Pool<RegularMaterialWrapper>();
+                pool.Instantiate(t.Name);
                 storage[t] = pool;
             }
 

@@ -15,9 +15,9 @@ namespace Core.TourBuilder
             Vector3 sum = bounds.Aggregate(Vector3.zero, (current, bound) => current + bound.center);
             var centralPoint = sum / bounds.Length;
 
-            // The seed box has size 1 around the mean centre, so the result is at least 1 unit in
-            // each axis even when the inputs are smaller.
-            _bounds = new Bounds(centralPoint, Vector3.one);
+            // The seed box is a point at the mean centre, which lies inside the union of the
+            // inputs, so the result is exactly that union.
+            _bounds = new Bounds(centralPoint, Vector3.zero);
 
             foreach (var bound in bounds)
             {
@@ -31,7 +31,7 @@ namespace Core.TourBuilder
 
             var centralPoint = sum / bounds.Count;
 
-            _bounds = new Bounds(centralPoint, Vector3.one);
+            _bounds = new Bounds(centralPoint, Vector3.zero);
 
             foreach (var bound in bounds)
             {

@@ -61,8 +61,12 @@ namespace Core.TourBuilder
 
         public void Dispose()
         {
+            // A running fade would go on setting the fraction of the materials dropped below.
+            DOTween.Kill(this);
             this.renderers = null;
 
+            Object.Destroy(this.defaultMaterial.Value);
+            Object.Destroy(this.defaultMaterialForFakes.Value);
             this.defaultMaterial = null;
             this.defaultMaterialForFakes = null;
         }

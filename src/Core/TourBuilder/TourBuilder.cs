@@ -15,19 +15,18 @@ namespace Core.TourBuilder
             ITourEnvironment env)
         {
             var tour = new TourObject(env.CreateGameObject("Attachables").transform);
-            // This Yield is not awaited, so it neither pauses nor defers anything. The same holds
-            // for the other bare Yield calls here.
-            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            // Each Yield lets a frame pass, so the construction is spread over several frames.
+            await UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
             var tourPointController = new TourPointController(details.Points, details.StartPointId);
             tour.PointController = tourPointController;
 
-            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            await UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
             var tourMesh = new TourMesh(env.CreateGameObject("TourMesh"));
-            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            await UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
             var meshes = await assets.GetMeshesAsync();
-            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            await UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
             tourMesh.Build(meshes);
-            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            await UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
 
 
             // Must follow tourMesh.Build, because the controller captures the renderers present at
@@ -35,18 +34,18 @@ namespace Core.TourBuilder
             tour.MaterialController = new MaterialController(tourMesh.GetRoot(), tourMesh.Fakes.ToArray());
             tour.DefaultStrategy = new DefaultStrategy(1.5f);
             tour.RegularSpectator = new SimpleRegularSpectator(env.CreateGameObject("RegularSpectator").transform);
-            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            await UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
             tour.RegularSpectator.Attach(tour.AttachablesContainer);
             // Needs CurrentPoint to be set, which the TourPointController built above provides
             // from StartPointId.
             tour.RegularSpectator.Set(tourPointController.CurrentPoint.Value.Position, details.InitialRotation);
-            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            await UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
             tour.MaterialController.AddStrategy(tour.DefaultStrategy);
 
             tour.Boundaries = tourMesh.Aabb;
             tour.Assets = assets;
 
-            UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
+            await UniTask.Yield(PlayerLoopTiming.PostLateUpdate, CancellationToken.None);
             return tour;
         }
     }

@@ -55,7 +55,8 @@ namespace CoreOfBastards.Modules
         }
 
         /// <summary>
-        /// The holder object is fetched only once and kept across Detach, which only hides it.
+        /// The holder object is fetched only once and kept across Detach, which only hides it;
+        /// Attach shows it again.
         /// </summary>
         public void Attach()
         {
@@ -63,6 +64,7 @@ namespace CoreOfBastards.Modules
 
             if (holder == null)
                 holder = HierarchyProvider.GetModuleGameObject<RegularModule>();
+            holder.SetActive(true);
         }
 
         public void Detach()

@@ -75,7 +75,7 @@ namespace CoreOfBastards.Modules
             if (!materialNameResult.Success)
             {
                 Debug.Log("Mtl не была загружена.");
-                return Array.Empty<Texture2D>();
+                return meshNames.Select(meshName => Texture2D.blackTexture).ToArray();
             }
 
             // The library text is split into lines and parsed into a material-to-texture map.

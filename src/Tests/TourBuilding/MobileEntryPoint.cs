@@ -47,7 +47,7 @@ namespace Tests.TourBuilding
 
         public void BuildTour(string tourId, string targetResolution, string metaPath)
         {
-            destinationSettings.LocalPath = "metaPath";
+            destinationSettings.LocalPath = Application.persistentDataPath;
             StartTour(tourId, targetResolution, metaPath);
         }
         

@@ -187,6 +187,7 @@ namespace Core.TourModules.BinocularModule
 
             boxController.Subspectator = subspectator;
             boxController.enabled = !IsPseudoOnly;
+            subspectator.Separation = eyesSeparation;
 
             // Each new point fades the panoramas out, loads both eyes, moves the spectator over
             // 1.5 s, then fades back in and hides the pseudo mesh.
@@ -215,6 +216,8 @@ namespace Core.TourModules.BinocularModule
 
                 //textures load with delay, until next frame try disable pseudoview mesh
                 await UniTask.Yield(PlayerLoopTiming.PostLateUpdate);
+                // A later point has been chosen while these loaded: its own handler shows it.
+                if (tourObject.CurrentTourPoint.Id != point.Id) return;
                 // Boxes stay hidden during the move so the old panorama does not stretch while the
                 // spectator travels.
                 DisableBoxes();
@@ -261,9 +264,13 @@ namespace Core.TourModules.BinocularModule
             binocularMaterial.SetAlpha(1f);
         }
 
+        /// <summary>
+        /// Reaches the attached spectator at once, and a spectator attached later.
+        /// </summary>
         public void SetSeparation(float value)
         {
             eyesSeparation = value;
+            if (subspectator != null) subspectator.Separation = value;
         }
 
         /// <summary>
@@ -425,6 +432,8 @@ namespace Core.TourModules.BinocularModule
             {
                 tempL = null;
                 tempr = null;
+                Object.Destroy(l);
+                Object.Destroy(r);
             }
         }
 
@@ -455,6 +464,7 @@ namespace Core.TourModules.BinocularModule
 
         public void Dispose()
         {
+            tourClickDisposable?.Dispose();
             boxController.Material.Dispose();
         }
     }

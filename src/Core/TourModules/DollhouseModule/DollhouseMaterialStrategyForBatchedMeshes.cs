@@ -173,6 +173,11 @@ namespace Core.TourModules.DollhouseModule
 
         public void Dispose()
         {
+            // A pending fade would go on with the fields cleared below.
+            DOTween.Kill(this);
+            if (multipleMaterial != null)
+                foreach (var material in multipleMaterial.materials)
+                    UnityEngine.Object.Destroy(material);
             renderers = null;
             multipleMaterial = null;
         }

@@ -39,18 +39,26 @@ namespace Core.TourModules.DollhouseModule
                 .Where(vector2 => !IsInDollhouse && !onTransaction)
                 .Subscribe(async _ =>
                 {
-                    // Textures are downloaded lazily on the first entry into the dollhouse and are
-                    // reused after that.
-                    if (!strategy.IsTexturesProvided)
+                    // The switch is under way from here, so a second request made during the
+                    // download is filtered out; a failed download lets a later request try again.
+                    onTransaction = true;
+                    try
                     {
-                        var materialNames = strategy.GetMaterialNames();
-                        Debug.Log($"names : {materialNames}");
-                        var result = await assets.GetMeshesTexturesAsync(materialNames);
-                        strategy.ProvideUv(result);
+                        // Textures are downloaded lazily on the first entry into the dollhouse and
+                        // are reused after that.
+                        if (!strategy.IsTexturesProvided)
+                        {
+                            var materialNames = strategy.GetMaterialNames();
+                            Debug.Log($"names : {materialNames}");
+                            var result = await assets.GetMeshesTexturesAsync(materialNames);
+                            strategy.ProvideUv(result);
+                        }
+                    }
+                    finally
+                    {
+                        onTransaction = false;
                     }
 
-                    // The Where filter ran before the await, so a second request made during the
-                    // download can also get here.
                     ToDollhouse0(baseComponent);
                 });
 

@@ -73,21 +73,23 @@ namespace Core.Utils.ModelImport
         }
 
         /// <summary>
-        /// For "v//n" or "v/t/n" the index after the second slash is stored, so "5//7" gives 5 and
-        /// 7.
+        /// For "v/t/n" the vertex and texture indices are stored and the normal is dropped, so
+        /// "5/2/7" gives 5 and 2; "v//n" has no texture index and gives the vertex alone.
         /// </summary>
         public static Polygon ParseTre(string[] parseToken)
         {
+            if (parseToken[1].Split('/')[1].Length == 0)
+                return ParseUno(parseToken);
             var vertexIndices = new int[parseToken.Length - 1];
-            var thirdIndices = new int[parseToken.Length - 1];
+            var texCoordIndices = new int[parseToken.Length - 1];
             for (var i = 1; i < parseToken.Length; i++)
             {
                 var parts = parseToken[i].Split('/');
                 vertexIndices[i - 1] = GetInt(parts[0]);
-                thirdIndices[i - 1] = GetInt(parts[2]);
+                texCoordIndices[i - 1] = GetInt(parts[1]);
             }
 
-            return new Polygon(vertexIndices, thirdIndices);
+            return new Polygon(vertexIndices, texCoordIndices);
         }
 
         /// <summary>

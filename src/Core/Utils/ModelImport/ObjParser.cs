@@ -80,11 +80,13 @@ namespace Core.Utils.ModelImport
                         current.Polygons.Enqueue(ObjImportUtils.GetPolygon(tokens));
                         index++;
                         // Blank and "s" lines inside a face run are skipped without ending the
-                        // run; the skip moves index, so the bounds are checked again.
+                        // run; the skip moves index, so the bounds and the kind of the line after
+                        // it are checked again.
                         while (index < raw.Length &&
                                (OnTheFlow(Flow.Face, raw[index]) || SkipBlankOrSmoothing(raw[index], ref index)))
                         {
                             if (index >= raw.Length) break;
+                            if (!OnTheFlow(Flow.Face, raw[index])) continue;
                             tokens = OptimizeAndCut(raw[index]);
                             current.Polygons.Enqueue(ObjImportUtils.GetPolygon(tokens));
                             index++;
