@@ -48,6 +48,12 @@ namespace Tests
                 player.Run("sync");
                 Assert.Equal(2, container.PublicTours.Count);
                 Assert.All(Served(player).Skip(before), path => Assert.StartsWith("/api-novus/", path));
+
+                // With the server out of reach, the cached copies stand and nothing is taken as deleted.
+                player.Scene.Server.Dispose();
+                player.Run("sync");
+                Assert.Equal(new[] { 7, 7, 7 }, container.PublicEstates.Select(e => e.id));
+                Assert.Equal(new[] { 1, 1, 1 }, container.PublicTours.Select(t => t.Id));
             }
         }
 
@@ -85,6 +91,7 @@ namespace Tests
                 Write("estates.json", "[{\"id\": 7, \"title\": \"Flat\"}]");
                 Write("empty.json", "[]");
                 Write("errors.json", "[{\"id\": \"x\", \"code\": 3, \"message\": 4}]");
+                Write("denied.json", "[{\"id\": \"x\", \"code\": 5, \"message\": \"Access denied\"}]");
                 Write("bad.json", "{not json");
                 Write("blank.txt", "");
 
@@ -93,6 +100,7 @@ namespace Tests
                 var errors = Get<Estate[]>(player, "errors.json");
                 Assert.Equal(Code.ErrorResponse, errors.StatusCode);
                 Assert.Equal("3 : 4", errors.Message);
+                Assert.Equal("5 : Access denied", Get<Estate[]>(player, "denied.json").Message);
                 Assert.Equal(Code.ExtractionFailed, Get<TourData[]>(player, "bad.json").StatusCode);
                 Assert.Equal(Code.ExtractionIsNotImplemented, Get<int>(player, "estates.json").StatusCode);
                 Assert.Equal(Code.InputForExtractionIsNullOrEmpty, Get<string>(player, "blank.txt").StatusCode);
@@ -131,6 +139,8 @@ namespace Tests
 
             Assert.Equal("/data/cache/512/1-0.jpg", converter.ToLocal("512/1-0.jpg?3"));
             Assert.Equal("/data/cache/a/b.jpg", converter.ToLocal("../../a/b.jpg"));
+            Assert.Equal("/data/cache/512/1-0.jpg", converter.ToLocal("/data/cache/512/1-0.jpg"));
+            Assert.Equal("/data/cache/512/1-0.jpg", converter.ToLocal("http://127.0.0.1:9/512/1-0.jpg?back=a/b"));
             Assert.Equal("http://127.0.0.1:9/512/1-0.jpg", converter.ToRemote("512/1-0.jpg"));
             Assert.Equal("https://cdn.test/a.jpg", converter.ToRemote("https://cdn.test/a.jpg"));
             Assert.Equal("512/1-0.jpg", converter.ToRelative("http://127.0.0.1:9/512/1-0.jpg"));
@@ -143,6 +153,8 @@ namespace Tests
             Assert.False(DestinationConverterImpl.IsPseudoname("models/room.obj"));
             Assert.Equal("/data/cache/api-novus/-414624813.pse", converter.ToLocal(meta));
             Assert.NotEqual(converter.ToLocal(meta), converter.ToLocal(meta.Replace("id=1", "id=2")));
+            Assert.Equal("tours.getMeta", DestinationConverterImpl.GetName(meta + "&back=a/b"));
+            Assert.StartsWith("/data/cache/api-novus/", converter.ToLocal(meta + "&back=a/b"));
         }
 
         [Fact]
@@ -164,6 +176,7 @@ namespace Tests
                 Assert.Equal(new[] { "new.png" }, create.newContent);
                 var delete = await validator.Validate(E(5, "old.png"), default(Estate), true);
                 Assert.Equal(Status.Delete, delete.status);
+                Assert.Equal(5, delete.data.id);
                 Assert.Equal(new[] { "old.png" }, delete.legacyContent);
                 var same = await validator.Validate(E(5, "cached.png"), E(5, "cached.png"), true);
                 Assert.Equal(Status.Same, same.status);

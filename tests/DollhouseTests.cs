@@ -1,5 +1,6 @@
 using System.Linq;
 using Core.TourModules.DollhouseModule;
+using DomainLayer.TourLauncher.Providers;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +42,22 @@ namespace Tests
                 player.Until(() => player.Tour.MaterialController.FakesRenderers.All(r => r.gameObject.activeSelf));
                 Assert.Equal(0, Overlays(player));
                 Assert.Contains("input mode: touch  render mode: regular", player.Run("state"));
+            }
+        }
+
+        [Fact]
+        public void MeshTexturesComeThroughTheirMaterialsAndTheMeshesLoadAgain()
+        {
+            using (var player = new Player())
+            {
+                player.Launch();
+                var assets = (GoodTourAssetsProvider)player.Tour.Assets;
+
+                var textures = player.Await(assets.GetMeshesTextures(new[] { "floor", "walls" }));
+                Assert.Equal(new[] { "floor_mat", "wall_mat" }, textures.Select(t => t.name));
+
+                var meshes = player.Await(assets.GetMeshesAsync()).Select(m => m.name).ToArray();
+                Assert.Equal(meshes, player.Await(assets.GetMeshesAsync()).Select(m => m.name));
             }
         }
 

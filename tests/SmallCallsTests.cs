@@ -127,6 +127,7 @@ namespace Tests
 
             undo.Dispose();
             Assert.Equal("mine", mine.name);
+            Assert.True(mine.enabled);
             Assert.Equal(cameras, new[] { mine.left, mine.right, mine.mainDisplayCam });
             Assert.Null(other.left);
             Assert.Equal(mine.transform, cameras[2].transform.parent);
@@ -151,6 +152,7 @@ namespace Tests
                 Assert.Equal(left, mine.left);
                 Assert.Null(player.Scene.Binspec.left);
                 Assert.Equal("mine", mine.name);
+                Assert.True(mine.enabled);
             }
         }
 

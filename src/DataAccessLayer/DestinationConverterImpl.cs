@@ -127,14 +127,23 @@ namespace DataAccessLayer
 
         public static string GetPrefix(string value)
         {
-            var lastSlashPos = value.LastIndexOf('/');
+            var lastSlashPos = LastSlashBeforeQuery(value);
             return value.Substring(0, lastSlashPos + 1);
         }
 
         public static string GetEverythingAfterPrefix(string value)
         {
-            var lastSlashPos = value.LastIndexOf('/');
+            var lastSlashPos = LastSlashBeforeQuery(value);
             return value.Substring(lastSlashPos+1);
+        }
+
+        /// <summary>
+        /// Slashes inside the query string are values, not path separators.
+        /// </summary>
+        private static int LastSlashBeforeQuery(string value)
+        {
+            var query = value.IndexOf('?');
+            return query < 0 ? value.LastIndexOf('/') : value.LastIndexOf('/', query);
         }
 
         public static bool IsPseudoname(string value)
@@ -154,12 +163,12 @@ namespace DataAccessLayer
         }
 
         /// <summary>
-        /// Returns the text between the last slash and the last '?', e.g. "a/b/tours.getMeta?id=5"
-        /// gives "tours.getMeta".
+        /// Returns the text between the last slash before the query and the last '?', e.g.
+        /// "a/b/tours.getMeta?id=5" gives "tours.getMeta".
         /// </summary>
         public static string GetName(string value)
         {
-            var lastSlashPos = value.LastIndexOf('/');
+            var lastSlashPos = LastSlashBeforeQuery(value);
             var indexOfparameters = value.LastIndexOf('?');
             // A '?' at index 0 is treated as no query at all.
             indexOfparameters = Mathf.Max(indexOfparameters, 0);
@@ -195,12 +204,12 @@ namespace DataAccessLayer
             => !string.IsNullOrEmpty(value) && (value.StartsWith("http://") || value.StartsWith("https://"));
 
         /// <summary>
-        /// Counts drive-letter paths like "C:/x" and file URLs as local; backslash paths are not
-        /// recognised.
+        /// Counts drive-letter paths like "C:/x", file URLs and paths under LocalPath as local;
+        /// backslash paths are not recognised.
         /// </summary>
         public bool IsLocalAbsolete(string value)
 
-            => !string.IsNullOrEmpty(value) && ((value.Length > 3 && value[1] == ':' && value[2] == '/') || value.StartsWith(filePrefix));
+            => !string.IsNullOrEmpty(value) && ((value.Length > 3 && value[1] == ':' && value[2] == '/') || value.StartsWith(filePrefix) || value.StartsWith(LocalPath));
 
         #endregion
 

@@ -247,16 +247,20 @@ namespace DataAccessLayer.DataReader
                 yield break;
             }
 
-            var request = uwr.SendWebRequest();
-            // The loop polls once per frame until done, so completion is always delivered on the
-            // main thread.
-            while (!request.isDone)
+            // As with WWW above, the request is disposed once subscribers have had it.
+            using (uwr)
             {
-                yield return null;
-            }
+                var request = uwr.SendWebRequest();
+                // The loop polls once per frame until done, so completion is always delivered on
+                // the main thread.
+                while (!request.isDone)
+                {
+                    yield return null;
+                }
 
-            observer.OnNext(uwr);
-            observer.OnCompleted();
+                observer.OnNext(uwr);
+                observer.OnCompleted();
+            }
         }
 
     }

@@ -73,11 +73,12 @@ namespace DomainLayer.MetaControl
                 var estateServer = await metaAccess.GetEstates(true, ForceDirective.Remote);
 
                 // The stage goes on if either copy loaded, so one side's Asset may stand for a
-                // failed load.
+                // failed load. A server that can't be reached says nothing of what it holds, so
+                // the local copy stands for it rather than being taken as deleted.
                 var bothSuccess = estateList.Success || estateServer.Success;
                 if (bothSuccess)
                 {
-                    var estatesPairs = MetaPairsConstructor.Construct(estateList.Asset, estateServer.Asset);
+                    var estatesPairs = MetaPairsConstructor.Construct(estateList.Asset, Unreached(estateServer) ? estateList.Asset : estateServer.Asset);
                     // With no pairs, this stage adds nothing to the counter, so nothing downstream
                     // runs for it.
                     if (estatesPairs.Count == 0)
@@ -116,7 +117,7 @@ namespace DomainLayer.MetaControl
                 var bothSuccess = toursDescriptionsList.Success || descriptionsServer.Success;
                 if (bothSuccess)
                 {
-                    var descriptionsPairs = MetaPairsConstructor.Construct(toursDescriptionsList.Asset, descriptionsServer.Asset);
+                    var descriptionsPairs = MetaPairsConstructor.Construct(toursDescriptionsList.Asset, Unreached(descriptionsServer) ? toursDescriptionsList.Asset : descriptionsServer.Asset);
                     if (descriptionsPairs.Count == 0)
                     {
                         Debug.Log("Нет пар");
@@ -151,7 +152,7 @@ namespace DomainLayer.MetaControl
                 var bothSuccess = tourDataList.Success || dataServer.Success;
                 if (bothSuccess)
                 {
-                    var dataPairs = MetaPairsConstructor.Construct(tourDataList.Asset, dataServer.Asset);
+                    var dataPairs = MetaPairsConstructor.Construct(tourDataList.Asset, Unreached(dataServer) ? tourDataList.Asset : dataServer.Asset);
                     if (dataPairs.Count == 0)
                     {
                         Debug.Log("Нет пар");
@@ -187,6 +188,8 @@ namespace DomainLayer.MetaControl
                 Debug.Log("Всё!");
             });
         }
+
+        private static bool Unreached<T>(AssetAccessResult<T> server) => server.StatusCode == Code.UWRNetworkError;
 
         public MetaController()
         {

@@ -35,6 +35,7 @@ namespace DomainLayer.TourLauncher
                 @this.SetEyes(other.left, other.right);
                 @this.SetMainDisplay(other.mainDisplayCam);
                 spec.Dispose();
+                @this.enabled = true;
                 @this.name = @this.name.Replace(" (shared)", "");
             });
         }
@@ -66,6 +67,7 @@ namespace DomainLayer.TourLauncher
                 spec.Dispose();
                 
                 Debug.Log("Correct");
+                @this.enabled = true;
                 @this.name = @this.name.Replace(" (shared)", "");
             });
         }

@@ -24,6 +24,7 @@ namespace DomainLayer.TourLauncher
         public ManipulatorTV manTv;
         private ITourObject tourObject;
         private CompositeDisposable binocularDisposable;
+        private System.IDisposable dollhouseReturn;
 
         public BinocularSubSpectator binspec; 
 
@@ -75,7 +76,8 @@ namespace DomainLayer.TourLauncher
         }
 
         /// <summary>
-        /// Each branch checks its own type; any exception falls back to regular mode.
+        /// Each branch checks its own type; an exception in another branch falls back to regular
+        /// mode, while one in the regular branch is only logged.
         /// </summary>
         private void SwitchRenderModule<T>()
         {
@@ -165,8 +167,9 @@ namespace DomainLayer.TourLauncher
                     {
                         dhmodule.ToDollhouse.OnNext(Unit.Default);
                         // Take(1) returns to regular mode once, when the dollhouse reports it is
-                        // done, without piling up subscriptions.
-                        dhmodule.ToRegularCallback.Take(1).Subscribe(_ => SwitchRenderModule<RegularCoreModule>());
+                        // done; one still waiting from an earlier entry is dropped, so none pile up.
+                        dollhouseReturn?.Dispose();
+                        dollhouseReturn = dhmodule.ToRegularCallback.Take(1).Subscribe(_ => SwitchRenderModule<RegularCoreModule>());
                     }
                     Switch(InputMode.Mobile);
                 }
@@ -174,7 +177,8 @@ namespace DomainLayer.TourLauncher
             catch (System.Exception e)
             {
                 Debug.LogError(e);
-                ToRegularModule();
+                if (typeof(T) != typeof(RegularCoreModule))
+                    ToRegularModule();
             }
             
 

@@ -52,9 +52,11 @@ namespace DomainLayer.TourLauncher
             if (RayCamera != null)
             {
                 var ray = RayCamera.ScreenPointToRay(Input.mousePosition);
-                // A miss leaves hit unchanged from the previous frame.
-                if (Physics.Raycast(ray, out hit))
+                // A miss leaves hit unchanged from the previous frame: only a hit is stored.
+                RaycastHit newHit;
+                if (Physics.Raycast(ray, out newHit))
                 {
+                    hit = newHit;
                     if (Reticle != null)
                         Reticle.Handle(ray, hit);
                 }

@@ -83,12 +83,10 @@ namespace DomainLayer.TourLauncher
                     if (RayCamera != null)
                     {
                         var ray = RayCamera.ScreenPointToRay(lastPosAverage);
-                        if (Physics.Raycast(ray, out hit))
+                        // A tap during the debounce is dropped: lastTouchTimer is reset below
+                        // all the same, so it is not tried again later.
+                        if (Physics.Raycast(ray, out hit) && shotDebounceTimer <= 0f)
                         {
-                            // Returning here skips the reset of lastTouchTimer below, so the tap
-                            // is tried again on later frames until the debounce ends.
-                            if (shotDebounceTimer > 0f)
-                                return;
                             shotDebounceTimer = SHOT_DEBOUNCE_SECONDS;
                             Shot.Execute(hit.point);
                         }

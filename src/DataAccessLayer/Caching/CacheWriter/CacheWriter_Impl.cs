@@ -22,26 +22,30 @@ namespace DataAccessLayer.Caching.CacheWriter
         [Inject]
         public void Constructor()
         {
-            // Each completed write frees a slot, which is given to the oldest queued result.
+            // Each completed write frees a slot, which is given to the oldest queued result. Writes
+            // complete on pool threads, so the queue is only touched under its lock, and a result
+            // leaves it only once the manager has taken it.
             manager.WorkIsDone.Subscribe(
                 any =>
                 {
-                    if (!IsQueueEmpty)
+                    lock (queue)
                     {
-                        manager.AddWork(queue.Dequeue());
+                        if (!IsQueueEmpty && manager.AddWork(queue.Peek()))
+                        {
+                            queue.Dequeue();
+                        }
                     }
                 });
         }
 
         public void Cache(RequestResult result)
         {
-            if (manager.IsAvailable)
+            lock (queue)
             {
-                manager.AddWork(result);
-            }
-            else
-            {
-                queue.Enqueue(result);
+                if (!manager.AddWork(result))
+                {
+                    queue.Enqueue(result);
+                }
             }
         }
 
@@ -59,6 +63,8 @@ namespace DataAccessLayer.Caching.CacheWriter
         private const int maxInWork = 3;
 
         private int alreadyInWork = 0;
+        // Writes end on pool threads while new ones are added, so the count changes under a lock.
+        private readonly object inWorkLock = new object();
 
         public bool IsAvailable => alreadyInWork <= maxInWork;
 
@@ -74,16 +80,20 @@ namespace DataAccessLayer.Caching.CacheWriter
         {
             WorkIsDone.Subscribe(any =>
             {
-                if (alreadyInWork > 0)
-                    alreadyInWork--;
+                lock (inWorkLock)
+                    if (alreadyInWork > 0)
+                        alreadyInWork--;
             });
         }
 
         public bool AddWork(RequestResult result)
         {
-            if (!IsAvailable) return false;
+            lock (inWorkLock)
+            {
+                if (!IsAvailable) return false;
 
-            alreadyInWork++;
+                alreadyInWork++;
+            }
             var observable = WorkAsObservable(result);
             // Every write reports completion, even a failed one, which reports an empty string.
             observable.Subscribe(s => workIsDone.Execute(s));
@@ -119,9 +129,8 @@ namespace DataAccessLayer.Caching.CacheWriter
                 }
                 // Raw must be non-null; any exception is logged and an empty string returned
                 // instead of the path.
-                var file = File.Create(local);
-                file.Write(result.Raw, 0, result.Raw.Length);
-                file.Close();
+                using (var file = File.Create(local))
+                    file.Write(result.Raw, 0, result.Raw.Length);
             }
             catch (System.Exception e)
             {

@@ -62,7 +62,7 @@ namespace DomainLayer.DirectAssetAccessor.Extractors {
 
         public struct Error {
             public int code;
-            public int message;
+            public string message;
         }
     }
 }

@@ -41,6 +41,7 @@ namespace DomainLayer.DirectAssetAccessor.Extractors
             {
                 message = "Что-то пошло не так и texture.LoadImage() вернул false";
                 code = Code.Failed;
+                UnityEngine.Object.Destroy(texture);
                 return null;
             }
 

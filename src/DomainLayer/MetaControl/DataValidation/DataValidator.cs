@@ -36,6 +36,7 @@ namespace DomainLayer.MetaControl.DataValidation
             }
 
             // Only local exists, so all of its files, nested ones included, become legacy content.
+            // The record goes with them, so what hangs on it can be retired too.
             if (remoteIsNull)
             {
                 var fields = local.GetDownloadableFields();
@@ -44,6 +45,7 @@ namespace DomainLayer.MetaControl.DataValidation
                 return new DataValidatorResult<T>
                 {
                     status = Status.Delete,
+                    data = local,
                     legacyContent = fields
                 };
             }

@@ -44,6 +44,7 @@ namespace DomainLayer.TourLauncher.Providers
 
 
             var file = await download;
+            if (!file.Success) throw new Exception("model error: " + file.Message);
 
             // Splits the model file into lines for the parser; a trailing '\r' from CRLF files
             // stays on each line.
@@ -55,7 +56,8 @@ namespace DomainLayer.TourLauncher.Providers
             int matCounter = 888;
             // A group name already present is stored under a numeric key counting up from
             // matCounter, so Add never throws on repeats. Its material can then only be found
-            // through that numeric key.
+            // through that numeric key. A new load maps its own groups afresh.
+            MeshNameToMaterialName.Clear();
             foreach (var og in objData)
             {
                 if (MeshNameToMaterialName.ContainsKey(og.ObjectGroup))
@@ -146,9 +148,9 @@ namespace DomainLayer.TourLauncher.Providers
                 Debug.Log(" meshName 1: " + meshName);
                 var matName = MeshNameToMaterialName.ContainsKey(meshName) ? MeshNameToMaterialName[meshName] : string.Empty;
                 Debug.Log(" matName 1: " + matName);
-                matName = string.IsNullOrWhiteSpace(meshName) ? string.Empty : meshName;
+                matName = string.IsNullOrWhiteSpace(matName) ? string.Empty : matName;
                 Debug.Log(" matName 2: " + matName);
-                var destination = matName;
+                var destination = materialNameToTextureName.ContainsKey(matName) ? materialNameToTextureName[matName] : string.Empty;
                 Debug.Log(" Loading tx0: " + destination);
                 destination = string.IsNullOrEmpty(destination) 
                     ? destination 

@@ -24,7 +24,7 @@ namespace DomainLayer.TourLauncher.Providers
 
         /// <summary>
         /// Filled by GetMeshesAsyncNewWay and read by GetMeshesTextures, so meshes must be loaded
-        /// before textures are requested for them. Entries are only ever added, never cleared.
+        /// before textures are requested for them. Each load of the meshes maps them afresh.
         /// </summary>
         public readonly Dictionary<string, string> MeshNameToMaterialName;
 
@@ -62,6 +62,7 @@ namespace DomainLayer.TourLauncher.Providers
             // never throws on a duplicate. The texture lookup by that group name still returns the
             // first material stored under it.
             var artificialKeyCounter = 888;
+            MeshNameToMaterialName.Clear();
             foreach (var objectsDataBuffer in objectsDataBuffers)
             {
                 if (MeshNameToMaterialName.ContainsKey(objectsDataBuffer.ObjectGroup))

@@ -21,7 +21,7 @@ namespace DomainLayer.TourLauncher.Vr
             {
                 // Creates the pool parent the first time it is needed and creates it again if it
                 // has been destroyed.
-                if(holder==null) holder = Instantiate(new GameObject()).transform;
+                if(holder==null) holder = new GameObject().transform;
                 return holder;
             }
         }
