@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Core;
 using Example;
+using UniRx.Async;
 using UnityEngine;
 using Xunit;
 
@@ -14,7 +16,7 @@ namespace Tests
     /// <summary>Collects the exceptions logged while it is alive.</summary>
     public sealed class LoggedExceptions : IDisposable
     {
-        public readonly System.Collections.Generic.List<string> Messages = new System.Collections.Generic.List<string>();
+        public readonly List<string> Messages = new List<string>();
 
         public LoggedExceptions() { Application.logMessageReceived += Log; }
 
@@ -64,7 +66,7 @@ namespace Tests
         }
 
         /// <summary>Runs frames until the task is done and gives its result.</summary>
-        public T Await<T>(UniRx.Async.UniTask<T> task)
+        public T Await<T>(UniTask<T> task)
         {
             var awaiter = task.GetAwaiter();
             Until(() => awaiter.IsCompleted);

@@ -175,6 +175,7 @@ namespace Core.TourModules.DollhouseModule
         {
             // A pending fade would go on with the fields cleared below.
             DOTween.Kill(this);
+            // The launcher and the tour both dispose the dollhouse; the second call finds nothing.
             if (multipleMaterial != null)
                 foreach (var material in multipleMaterial.materials)
                     UnityEngine.Object.Destroy(material);
