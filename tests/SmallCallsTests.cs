@@ -165,7 +165,7 @@ namespace Tests
             var shots = new Subject<Vector3>();
             var drags = new Subject<Vector2>();
             ((ManipulatorVR)manipulator).Shot = shots;
-            ((ManipulatorVR)manipulator).Drag = drags;
+            manipulator.Drag = drags;
             Vector3? raw = null;
             Vector2? rotation = null;
             tour.RawPoint.Subscribe(v => raw = v);

@@ -61,9 +61,8 @@ namespace DomainLayer.DirectAssetAccessor.Extractors
 
         public T Extract<T>(byte[] raw)
         {
-            var message = (string) null;
-            var code = 0;
-            return Extract<T>(raw, out code, ref message);
+            string message = null;
+            return Extract<T>(raw, out _, ref message);
         }
     }
 }

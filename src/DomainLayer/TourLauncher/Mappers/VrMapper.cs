@@ -20,7 +20,7 @@ namespace DomainLayer.TourLauncher.Mappers
             r.Shot.Subscribe(t.RawPoint).AddTo(disposable);
             // Only the x axis of the drag is kept, scaled by ten, so a drag of 0.5 becomes a
             // rotation of (-5, 0).
-            r.Drag.Select(vec => vec.x*Vector2.left*10f).Subscribe(((IMoveable) t).RotateSpectator).AddTo(disposable);
+            r.Drag.Select(vec => vec.x*Vector2.left*10f).Subscribe(t.RotateSpectator).AddTo(disposable);
         }
 
         public void Dispose()
