@@ -17,7 +17,6 @@ namespace Core.Materials
 
         public T GetMaterial<T>()where T:BaseMaterialWrapper
         {
-            var type = typeof(T);
             var poolTypes = poolConainer.GetFromCache<T>() ?? poolConainer.InstantiatePool<T>();
 
             // First() throws InvalidOperationException when the pool holds no items.

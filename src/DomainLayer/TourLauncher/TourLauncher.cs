@@ -39,11 +39,9 @@ namespace DomainLayer.TourLauncher
             var builderEnvironment = new TourBuildSettings((60)) {root = transform};
 
             // Build an interface
-            ITourObject to = await TourBuilder.TourBuilder.Build(details, assets,
+            tourObject = await TourBuilder.TourBuilder.Build(details, assets,
                 new TourBuildSettings(cameraForFov.fieldOfView) {root = transform});
 
-            tourObject = to;
-            to = null;
             BinocularModule.BinocularModule module = null;
 
             // Module failures are logged and swallowed, so the built tour is still returned;

@@ -1,5 +1,4 @@
 using System;
-using Core;
 using DataAccessLayer;
 using DomainLayer.DirectAssetAccessor;
 using DomainLayer.MetaControl.DataTypes;
@@ -85,7 +84,7 @@ namespace Tests.TourBuilding
                 Debug.Log("Tour loaded");
                 var tour = new Tour() {data = data, TargetResolution = targetResolution};
 
-                ITourObject liveTour = await laucher.Launch(tour);
+                await laucher.Launch(tour);
                
             }
             catch (Exception e)

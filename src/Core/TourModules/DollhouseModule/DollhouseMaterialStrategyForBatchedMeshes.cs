@@ -156,7 +156,6 @@ namespace Core.TourModules.DollhouseModule
         {
             var list = new List<Material>();
             renderer.GetSharedMaterials(list);
-            var count = list.Count;
             // Removes only the first matching entry, so this undoes exactly one Attach.
             list.Remove(multipleMaterial.GetMaterialForMeshByName(renderer.name));
             renderer.sharedMaterials = (list.ToArray());
@@ -166,7 +165,6 @@ namespace Core.TourModules.DollhouseModule
         {
             var list = new List<Material>();
             renderer.GetSharedMaterials(list);
-            var count = list.Count;
             list.Add(multipleMaterial.GetMaterialForMeshByName(renderer.name));
             renderer.sharedMaterials = (list.ToArray());
         }

@@ -62,7 +62,7 @@ namespace Core.Utils.ModelImport
                         var vti = polygon.Vt[j]; //Text index
                         uv[currentVertIndex] = vertexDataBuffer.TexCoord[vti-1];
                         }
-                        catch (System.Exception ex)
+                        catch (System.Exception)
                         {
                             Debug.Log("Кто-то наебал с uv");
                         throw;

@@ -119,10 +119,9 @@ namespace DomainLayer.TourLauncher.Providers
 		
 		private async UniTask<Texture2D[]> GetTexturesForEye(bool isLeft, int pointId)
 		{
-			var x = await GetTextures(pointId, 
+			return await GetTextures(pointId, 
 				() => GetBinocularTexturesPaths(tour.data.baseurl, TargetResolution, pointId, isLeft ? "left" : "right"),
 				isLeft ? leftEyePointTextures : rightEyePointTextures);
-			return x;
 		}
 		
 		/// <summary>
