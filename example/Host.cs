@@ -1,5 +1,5 @@
 // The host's part: the user's devices and the Android host's calls, typed as commands, and the state that
-// shows what the jobs did.
+// shows what they did.
 using System;
 using System.Globalization;
 using System.IO;
